@@ -14,4 +14,14 @@ public class GameGlobal
     public static readonly int                  layerPinTargets = LayerMask.NameToLayer("GamePlay Pin Targets");
     public static readonly int                  layerPinTargetsMask = LayerMask.GetMask("GamePlay Pin Targets");
 
+    /// <summary>
+    /// Mouse button indices for the play actions.
+    /// </summary>
+    public enum InputButton
+    {
+        Nudge = 0,
+        Add = 1,
+        Remove = 2,
+    }
+
 }

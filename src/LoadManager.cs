@@ -129,6 +129,7 @@ public class LoadManager : MonoBehaviour
 		Soomla.Store.StoreEvents.OnBillingSupported += OnBillingSupported;
 		Soomla.Store.StoreEvents.OnBillingNotSupported += OnBillingNotSupported;
     	Soomla.Store.StoreEvents.OnRestoreTransactionsFinished += OnRestoreTransactionsFinished;
+		Soomla.Store.StoreEvents.OnUnexpectedErrorInStore += OnUnexpectedErrorInStore;
 		// The store must finish init, report no billing, or finish restoring transactions before
 		// loading can complete.
 		SoomlaStore.Initialize(new PlinkStore());
@@ -167,6 +168,7 @@ public class LoadManager : MonoBehaviour
 			Soomla.Store.StoreEvents.OnBillingSupported -= OnBillingSupported;
 			Soomla.Store.StoreEvents.OnBillingNotSupported -= OnBillingNotSupported;
 			Soomla.Store.StoreEvents.OnRestoreTransactionsFinished -= OnRestoreTransactionsFinished;
+			Soomla.Store.StoreEvents.OnUnexpectedErrorInStore -= OnUnexpectedErrorInStore;
 
 			GameObject.Destroy(this.splashRoot);
 			Application.LoadLevelAdditive("Main");

@@ -1739,7 +1739,7 @@ public class SaveManager
 						using (CryptoStream cs = new CryptoStream(ms, dec, CryptoStreamMode.Read))
 						{
 							byte[] buffer = new byte[source.Length];
-							int read = cs.Read(buffer, 0, buffer.Length);
+							int read = cs.ReadAtLeast(buffer, buffer.Length, false);
 							return UTF8Encoding.UTF8.GetString(buffer, 0, read);
 						}
 					}

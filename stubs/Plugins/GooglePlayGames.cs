@@ -1,0 +1,144 @@
+// Stand-in for the GooglePlayGames plug-in's saved games (a cloud save service, not rebuilt):
+// saved games are opened, read and committed in memory, and every call answers Success.
+using System;
+using System.Collections.Generic;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
+
+namespace GooglePlayGames
+{
+	public class PlayGamesPlatform
+	{
+		static readonly PlayGamesPlatform instance = new PlayGamesPlatform();
+		readonly ISavedGameClient savedGame = new MemorySavedGameClient();
+
+		public static PlayGamesPlatform Instance
+		{
+			get { return instance; }
+		}
+
+		public ISavedGameClient SavedGame
+		{
+			get { return savedGame; }
+		}
+
+		class Metadata : ISavedGameMetadata
+		{
+			public string Filename { get; set; }
+			public string Description { get; set; }
+			public TimeSpan TotalTimePlayed { get; set; }
+			public byte[] Data = new byte[0];
+		}
+
+		class MemorySavedGameClient : ISavedGameClient
+		{
+			readonly Dictionary<string, Metadata> games = new Dictionary<string, Metadata>();
+
+			public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
+				Action<SavedGameRequestStatus, ISavedGameMetadata> completedCallback)
+			{
+				Metadata game;
+				lock (games)
+				{
+					if (!games.TryGetValue(filename, out game))
+					{
+						game = new Metadata { Filename = filename };
+						games[filename] = game;
+					}
+				}
+				completedCallback(SavedGameRequestStatus.Success, game);
+			}
+
+			public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
+			{
+				completedCallback(SavedGameRequestStatus.Success, ((Metadata)metadata).Data);
+			}
+
+			public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
+				Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
+			{
+				Metadata game = (Metadata)metadata;
+				game.Data = updatedBinaryData;
+				game.Description = updateForMetadata.Description;
+				game.TotalTimePlayed = updateForMetadata.PlayedTime;
+				callback(SavedGameRequestStatus.Success, game);
+			}
+		}
+	}
+}
+
+namespace GooglePlayGames.BasicApi
+{
+	public enum DataSource
+	{
+		ReadCacheOrNetwork,
+		ReadNetworkOnly,
+	}
+}
+
+namespace GooglePlayGames.BasicApi.SavedGame
+{
+	public enum SavedGameRequestStatus
+	{
+		Success = 1,
+		TimeoutError = -1,
+	}
+
+	public enum ConflictResolutionStrategy
+	{
+		UseLongestPlaytime,
+		UseOriginal,
+		UseUnmerged,
+	}
+
+	public interface ISavedGameMetadata
+	{
+		string Filename { get; }
+		string Description { get; }
+		TimeSpan TotalTimePlayed { get; }
+	}
+
+	public interface ISavedGameClient
+	{
+		void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
+			Action<SavedGameRequestStatus, ISavedGameMetadata> completedCallback);
+		void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback);
+		void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
+			Action<SavedGameRequestStatus, ISavedGameMetadata> callback);
+	}
+
+	public struct SavedGameMetadataUpdate
+	{
+		public string Description { get; private set; }
+		public TimeSpan PlayedTime { get; private set; }
+		public byte[] CoverImage { get; private set; }
+
+		public class Builder
+		{
+			SavedGameMetadataUpdate update;
+
+			public Builder WithUpdatedDescription(string description)
+			{
+				update.Description = description;
+				return this;
+			}
+
+			public Builder WithUpdatedPlayedTime(TimeSpan newPlayedTime)
+			{
+				update.PlayedTime = newPlayedTime;
+				return this;
+			}
+
+			public Builder WithUpdatedPngCoverImage(byte[] newPngCoverImage)
+			{
+				update.CoverImage = newPngCoverImage;
+				return this;
+			}
+
+			public SavedGameMetadataUpdate Build()
+			{
+				return update;
+			}
+		}
+	}
+}
