@@ -130,7 +130,8 @@ public class UICamera : MonoBehaviour
 public class UIWidget : MonoBehaviour
 {
 	public Color color = Color.white;
-	[NonSerialized] public Transform anchor;
+	[NonSerialized] Transform anchor;
+	[NonSerialized] Vector3 anchorOffset;
 
 	public float alpha
 	{
@@ -138,9 +139,19 @@ public class UIWidget : MonoBehaviour
 		set { color.a = value; }
 	}
 
+	/// <summary>The widget keeps its present offset from the anchor as the anchor moves.</summary>
 	public void SetAnchor(Transform t)
 	{
 		anchor = t;
+		anchorOffset = (t != null) ? transform.position - t.position : Vector3.zero;
+	}
+
+	void LateUpdate()
+	{
+		if (anchor != null)
+		{
+			transform.position = anchor.position + anchorOffset;
+		}
 	}
 }
 

@@ -30,9 +30,14 @@ namespace UnityEngine
 	{
 		public static bool isPlaying { get { return true; } }
 
-		/// <summary>Settable by the host or a test; a folder of this machine's user data by default.</summary>
-		public static string persistentDataPath { get; set; } =
-			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "unity-game");
+		static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "unity-game");
+
+		/// <summary>Settable by the host or a test; a folder of this machine's user data by default. It exists.</summary>
+		public static string persistentDataPath
+		{
+			get { Directory.CreateDirectory(dataPath); return dataPath; }
+			set { dataPath = value; }
+		}
 
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 
