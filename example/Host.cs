@@ -54,6 +54,27 @@ public static class Host
 		return done;
 	}
 
+	/// <summary>
+	/// Loads the start scene, or a stage alone (stage test), and runs frames at the pace of real
+	/// time until a MetaManager is up, as the save loads on its own thread meanwhile.
+	/// </summary>
+	public static void Start(string stage)
+	{
+		Scenes.Register();
+		if (stage != null)
+		{
+			Scenes.RegisterStage(stage);
+		}
+		Engine.LoadScene(stage ?? "Start");
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (UnityEngine.Object.FindObjectOfType<MetaManager>() == null && clock.Elapsed.TotalSeconds < 30.0)
+		{
+			Engine.Step();
+			System.Threading.Thread.Sleep((int)(Engine.FrameTime * 1000f));
+		}
+		Wait(SettleSeconds);
+	}
+
 	public static void Wait(float seconds)
 	{
 		for (int i = 0; i < Mathf.CeilToInt(seconds / Engine.FrameTime) && !Engine.Quitting; i++)
@@ -158,9 +179,10 @@ public static class Host
 	static UIButton FindButton(string name)
 	{
 		UIButton found = null;
+		// Only what the UI camera shows can be tapped.
 		foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
 		{
-			if (button.isEnabled && Matches(button.gameObject, name) && (found == null || InView(button.transform, UICameraOf())))
+			if (button.isEnabled && Matches(button.gameObject, name) && InView(button.transform, UICameraOf()))
 			{
 				found = button;
 			}
@@ -222,7 +244,7 @@ public static class Host
 			{
 				if (InView(text.transform, game.gameCamera))
 				{
-					view.AppendLine("text " + text.transform.parent.name + ": " + text.text);
+					view.AppendLine("text " + text.name + ": " + text.text);
 				}
 			}
 		}

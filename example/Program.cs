@@ -23,17 +23,7 @@ public static class Program
 			}
 		}
 
-		Scenes.Register();
-		if (stage != null)
-		{
-			Scenes.RegisterStage(stage);
-			Engine.LoadScene(stage);
-		}
-		else
-		{
-			Engine.LoadScene("Start");
-		}
-		Host.Wait(Host.SettleSeconds);
+		Host.Start(stage);
 		Console.Write(Host.View());
 
 		string line;

@@ -351,7 +351,7 @@ public static class Scenes
 	static GameObject Hint(string name, Transform parent, float x, float y)
 	{
 		GameObject hint = Obj(name, parent, x, y);
-		TextMesh text = Obj("Number", hint.transform).AddComponent<TextMesh>();
+		TextMesh text = Obj(name, hint.transform).AddComponent<TextMesh>();
 		text.gameObject.AddComponent<MeshRenderer>();
 		text.text = "?";
 		return hint;

@@ -102,7 +102,6 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal List<Component> components = new List<Component>();
 		[NonSerialized] internal bool isAsset;
-		[NonSerialized] internal long id;
 		bool active = true;
 
 		public int layer;
