@@ -178,16 +178,15 @@ public static class Host
 
 	static UIButton FindButton(string name)
 	{
-		UIButton found = null;
 		// Only what the UI camera shows can be tapped.
 		foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
 		{
 			if (button.isEnabled && Matches(button.gameObject, name) && InView(button.transform, UICameraOf()))
 			{
-				found = button;
+				return button;
 			}
 		}
-		return found;
+		return null;
 	}
 
 	static bool Matches(GameObject go, string name)

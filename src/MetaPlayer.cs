@@ -144,15 +144,16 @@ public class MetaPlayer
 			return;
 		
 		int levelStatus = this.GetLevelCompletionStatus( levelName );
-		// An at-or-under-par result is never downgraded. Each call that passes this check bumps
-		// the completed total, so replaying a level finished over par counts again.
+		// An at-or-under-par result is never downgraded, and a level counts once in the completed
+		// total, on its first completion.
 		if (  levelStatus != MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR )
 		{
 			string key = MetaPlayer.LEVEL_COMPLETION_STATUS + levelName;
 			
 			SaveManager.Set( key, MetaPlayer.LEVEL_COMPLETE_OVER_PAR );
 			
-			this.IncrementTotalLevelsCompleted();
+			if ( levelStatus != MetaPlayer.LEVEL_COMPLETE_OVER_PAR )
+				this.IncrementTotalLevelsCompleted();
 		}
 	}
 	
@@ -162,15 +163,16 @@ public class MetaPlayer
 			return;
 
 		int levelStatus = this.GetLevelCompletionStatus( levelName );
-		// Upgrading from over par to under par increments the completed total a second time for
-		// the same level.
+		// Upgrading from over par to under par adds to the under-par total only; the level is
+		// already in the completed total.
 		if (  levelStatus != MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR )
 		{
 			string key = MetaPlayer.LEVEL_COMPLETION_STATUS + levelName;
 			
 			SaveManager.Set( key, MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR );
 			
-			this.IncrementTotalLevelsCompleted();
+			if ( levelStatus != MetaPlayer.LEVEL_COMPLETE_OVER_PAR )
+				this.IncrementTotalLevelsCompleted();
 			this.IncrementTotalLevelsCompletedAtUnderPar();
 		}
 	}

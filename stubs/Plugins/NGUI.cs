@@ -139,18 +139,18 @@ public class UIWidget : MonoBehaviour
 		set { color.a = value; }
 	}
 
-	/// <summary>The widget keeps its present offset from the anchor as the anchor moves.</summary>
+	/// <summary>The widget keeps its present place in the anchor's space as the anchor moves.</summary>
 	public void SetAnchor(Transform t)
 	{
 		anchor = t;
-		anchorOffset = (t != null) ? transform.position - t.position : Vector3.zero;
+		anchorOffset = (t != null) ? t.InverseTransformPoint(transform.position) : Vector3.zero;
 	}
 
 	void LateUpdate()
 	{
 		if (anchor != null)
 		{
-			transform.position = anchor.position + anchorOffset;
+			transform.position = anchor.TransformPoint(anchorOffset);
 		}
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Soomla.Store billing plug-in (a billing service, not rebuilt): the catalogue
 // comes from IStoreAssets; Initialize reports the store initialized, billing supported and the
-// restore finished. It answers unpaid: balances are 0 and BuyItem is cancelled. Only a test's own
-// call to GiveItem records a purchase.
+// restore finished. It answers unpaid: balances are 0 and BuyItem is cancelled a frame later, as a
+// viewer closing the purchase would. Only a test's own call to GiveItem records a purchase.
 using System;
 using System.Collections.Generic;
 
@@ -137,11 +137,26 @@ namespace Soomla.Store
 	public static class SoomlaStore
 	{
 		internal static IStoreAssets assets;
+		internal static Queue<Action> pending = new Queue<Action>();
 
 		public static void Initialize(IStoreAssets storeAssets)
 		{
 			assets = storeAssets;
+			pending.Clear();
+			new UnityEngine.GameObject("StoreEvents").AddComponent<StoreEventsPump>();
 			StoreEvents.Initialized();
+		}
+	}
+
+	/// <summary>Raises the store's answers on the main thread a frame later, as the real plug-in does.</summary>
+	public class StoreEventsPump : UnityEngine.MonoBehaviour
+	{
+		void Update()
+		{
+			while (SoomlaStore.pending.Count > 0)
+			{
+				SoomlaStore.pending.Dequeue()();
+			}
 		}
 	}
 
@@ -164,7 +179,7 @@ namespace Soomla.Store
 				StoreEvents.UnexpectedError("Unknown item " + itemId);
 				return;
 			}
-			StoreEvents.PurchaseCancelled(item);
+			SoomlaStore.pending.Enqueue(() => StoreEvents.PurchaseCancelled(item));
 		}
 
 		/// <summary>A test's own call: records a purchase of the item and reports it.</summary>
