@@ -22,6 +22,7 @@ public abstract class GameTest : IDisposable
 		Screen.SetResolution(1280, 720, true);
 		Clear(typeof(GooglePlayGames.PlayGamesPlatform), "savedGame", "games");
 		Clear(typeof(Social), null, "achievements");
+		Clear(typeof(Soomla.Store.StoreInventory), null, "balances");
 		foreach (object data in ((IDictionary)Field(typeof(AchievementManager), null, "achievementData")).Values)
 		{
 			data.GetType().GetField("completed").SetValue(data, false);
