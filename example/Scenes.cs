@@ -164,7 +164,7 @@ public static class Scenes
 		GameObject popUpObj = Obj("AchievementPopUp", uiCamera.transform, 0f, -300f);
 		AchievementPopUp popUp = popUpObj.AddComponent<AchievementPopUp>();
 		popUp.icon = Obj("Icon", popUpObj.transform, -200f, 0f).AddComponent<UITexture>();
-		popUp.label = Label("Unlocked", popUpObj.transform, string.Empty, 0f, 0f);
+		popUp.label = Label("AchievementUnlocked", popUpObj.transform, string.Empty, 0f, 0f);
 		popUp.tweenIn = Tween(popUpObj, popUp, "OnTweenInFinished");
 		popUp.tweenOut = Tween(popUpObj, popUp, "OnTweenOutFinished");
 	}
@@ -199,14 +199,14 @@ public static class Scenes
 		Block("Fragile Block", blocks.transform, GamePlayBlock.Type.Fragile, 0f, 0f, 0.3f, 0.2f, 0f);
 		Block("Immovable Block", blocks.transform, GamePlayBlock.Type.Immovable, -0.6f, -1.0f, 0.8f, 0.2f);
 
-		GameObject floor = Obj("Floor", stage.transform, 0.6f, -1.2f);
+		GameObject floor = Obj("Floor", stage.transform, 0f, -1.3f);
 		floor.layer = layerActive;
-		floor.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.2f);
-		GameObject goal = Obj("Goal", stage.transform, 0.6f, -0.9f);
+		floor.AddComponent<BoxCollider2D>().size = new Vector2(2.6f, 0.2f);
+		GameObject goal = Obj("Goal", stage.transform, 0.6f, -1.0f);
 		goal.layer = layerActive;
 		goal.AddComponent<GameGoal>();
 		BoxCollider2D goalArea = goal.AddComponent<BoxCollider2D>();
-		goalArea.size = new Vector2(0.5f, 0.4f);
+		goalArea.size = new Vector2(0.5f, 0.5f);
 		goalArea.isTrigger = true;
 
 		game.levelHints = new[] { Hint("Hint 1", stage.transform, 0.6f, 0.1f), Hint("Hint 2", stage.transform, 0.6f, -0.5f) };

@@ -23,6 +23,12 @@ public abstract class GameTest : IDisposable
 		Clear(typeof(GooglePlayGames.PlayGamesPlatform), "savedGame", "games");
 		Clear(typeof(Social), null, "achievements");
 		Clear(typeof(Soomla.Store.StoreInventory), null, "balances");
+		ClearAchievementCache();
+	}
+
+	/// <summary>Forgets the unlocked achievements, as a new run starts without them.</summary>
+	protected static void ClearAchievementCache()
+	{
 		foreach (object data in ((IDictionary)Field(typeof(AchievementManager), null, "achievementData")).Values)
 		{
 			data.GetType().GetField("completed").SetValue(data, false);

@@ -219,12 +219,18 @@ public class JobTests : GameTest
 
 		Assert.True(AchievementManager.IsAchievementUnlocked(Achievement.UnderPar));
 		Social.LoadAchievements(list => Assert.Contains(list, a => a.id == "ACHIEVEMENT_ID_UNDER_PAR" && a.completed));
-		Assert.Contains("label Unlocked: Under Par", view);
+		Assert.Contains("label AchievementUnlocked: Under Par", view);
+		AchievementManager.UnlockAchievement(Achievement.Use50Pins);
+		Assert.Contains("label AchievementUnlocked: Pin Cushion", Do("wait 1"));
 
 		view = Do("tap Map", "tap Back", "tap Achievements");
 		AchievementItem first = GameObject.FindObjectsOfType<AchievementItem>().OrderByDescending(i => i.transform.localPosition.y).First();
 		Assert.Equal(Achievement.UnderPar, first.achievement);
 		Assert.Contains("label Name: Under Par", view);
+
+		ClearAchievementCache();
+		Restart();
+		Assert.True(AchievementManager.IsAchievementUnlocked(Achievement.UnderPar));
 	}
 
 	[Fact]
