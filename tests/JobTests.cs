@@ -177,15 +177,22 @@ public class JobTests : GameTest
 	}
 
 	[Fact]
-	public void Job09_AfterTwoMinutesOfPlayExitShowsAnInterstitialFirst()
+	public void Job09_AfterTwoMinutesOfPlayExitShowsAnInterstitialFirstUnlessUnlocked()
 	{
 		OpenLevel();
 		MetaManager metaManager = Find<MetaManager>();
-		Host.Wait(121f);
+		Host.Wait(100f);
+		Assert.False(metaManager.ShowAd());
+		Host.Wait(21f);
 		Assert.True(metaManager.ShowAd());
 
 		string view = Do("tap Exit");
 		Assert.Contains("label NodeTitle: Basics", view);
+		Assert.False(metaManager.ShowAd());
+
+		Do("tap First Nudge", "wait 121");
+		Soomla.Store.StoreInventory.GiveItem(PlinkStore.PLINK_UNLOCK_ID, 1);
+		Assert.True(metaManager.IsGameUnlocked());
 		Assert.False(metaManager.ShowAd());
 	}
 

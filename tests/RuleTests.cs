@@ -148,21 +148,6 @@ public class StageListTests : GameTest
 		Assert.Equal(3, nodes["Easy"].GetUnlockGoalCount());
 		Assert.Equal(1, nodes["Master"].GetUnlockGoalCount());
 	}
-
-	[Fact]
-	public void AdsAreDueAfterTwoMinutesOfPlayUnlessTheGameIsUnlocked()
-	{
-		OpenLevel();
-		MetaManager metaManager = Find<MetaManager>();
-		Host.Wait(100f);
-		Assert.False(metaManager.ShowAd());
-		Host.Wait(21f);
-		Assert.True(metaManager.ShowAd());
-
-		Soomla.Store.StoreInventory.GiveItem(PlinkStore.PLINK_UNLOCK_ID, 1);
-		Assert.False(metaManager.ShowAd());
-		Assert.True(metaManager.IsGameUnlocked());
-	}
 }
 
 public class MenuGameBaseTests : GameTest

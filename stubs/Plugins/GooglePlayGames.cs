@@ -25,8 +25,7 @@ namespace GooglePlayGames
 		class Metadata : ISavedGameMetadata
 		{
 			public string Filename { get; set; }
-			public string Description { get; set; }
-			public TimeSpan TotalTimePlayed { get; set; }
+			public SavedGameMetadataUpdate Update;
 			public byte[] Data = new byte[0];
 		}
 
@@ -59,8 +58,7 @@ namespace GooglePlayGames
 			{
 				Metadata game = (Metadata)metadata;
 				game.Data = updatedBinaryData;
-				game.Description = updateForMetadata.Description;
-				game.TotalTimePlayed = updateForMetadata.PlayedTime;
+				game.Update = updateForMetadata;
 				callback(SavedGameRequestStatus.Success, game);
 			}
 		}
@@ -72,7 +70,6 @@ namespace GooglePlayGames.BasicApi
 	public enum DataSource
 	{
 		ReadCacheOrNetwork,
-		ReadNetworkOnly,
 	}
 }
 
@@ -81,21 +78,16 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	public enum SavedGameRequestStatus
 	{
 		Success = 1,
-		TimeoutError = -1,
 	}
 
 	public enum ConflictResolutionStrategy
 	{
-		UseLongestPlaytime,
 		UseOriginal,
-		UseUnmerged,
 	}
 
 	public interface ISavedGameMetadata
 	{
 		string Filename { get; }
-		string Description { get; }
-		TimeSpan TotalTimePlayed { get; }
 	}
 
 	public interface ISavedGameClient

@@ -214,9 +214,7 @@ public class UIButton : UIButtonColor
 
 public class UIGrid : MonoBehaviour
 {
-	public float cellWidth = 200f;
 	public float cellHeight = 80f;
-	public int maxPerLine;
 
 	public List<Transform> GetChildList()
 	{
@@ -237,9 +235,7 @@ public class UIGrid : MonoBehaviour
 			{
 				continue;
 			}
-			int column = maxPerLine > 0 ? index % maxPerLine : 0;
-			int row = maxPerLine > 0 ? index / maxPerLine : index;
-			child.localPosition = new Vector3(column * cellWidth, -row * cellHeight, 0f);
+			child.localPosition = new Vector3(0f, -index * cellHeight, 0f);
 			index++;
 		}
 	}
@@ -250,7 +246,6 @@ public class UITable : MonoBehaviour
 	public enum Sorting
 	{
 		None,
-		Alphabetic,
 		Custom,
 	}
 
@@ -272,10 +267,6 @@ public class UITable : MonoBehaviour
 		{
 			list.Sort(onCustomSort);
 		}
-		else if (sorting == Sorting.Alphabetic)
-		{
-			list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-		}
 		for (int i = 0; i < list.Count; i++)
 		{
 			list[i].localPosition = new Vector3(0f, -i * rowHeight, 0f);
@@ -287,7 +278,7 @@ public class UITweener : MonoBehaviour
 {
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
-	[NonSerialized] public float tweenFactor;
+	[NonSerialized] float tweenFactor;
 	bool playing;
 
 	public void ResetToBeginning()

@@ -10,11 +10,8 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXPlayer,
-		WindowsPlayer,
 		IPhonePlayer,
 		Android,
-		LinuxPlayer,
 	}
 
 	public enum SystemLanguage

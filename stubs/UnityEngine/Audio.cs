@@ -30,9 +30,6 @@ namespace UnityEngine
 			get { return playing.Contains(this); }
 		}
 
-		/// <summary>The clip last started with PlayOneShot.</summary>
-		public AudioClip lastOneShot { get; private set; }
-
 		public void Play()
 		{
 			if (!playing.Contains(this))
@@ -54,7 +51,6 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip oneShot)
 		{
-			lastOneShot = oneShot;
 		}
 
 		internal static void Advance(float deltaTime)

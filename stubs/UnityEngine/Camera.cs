@@ -34,7 +34,7 @@ namespace UnityEngine
 			return new Vector3((p.x - c.x) / (2f * orthographicSize * aspect) + 0.5f, (p.y - c.y) / (2f * orthographicSize) + 0.5f, p.z - c.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 v)
+		Vector3 ViewportToWorldPoint(Vector3 v)
 		{
 			Vector3 c = transform.position;
 			return new Vector3((v.x - 0.5f) * 2f * orthographicSize * aspect + c.x, (v.y - 0.5f) * 2f * orthographicSize + c.y, v.z + c.z);
@@ -45,7 +45,7 @@ namespace UnityEngine
 			return new Vector3((rect.x + v.x * rect.width) * Screen.width, (rect.y + v.y * rect.height) * Screen.height, v.z);
 		}
 
-		public Vector3 ScreenToViewportPoint(Vector3 s)
+		Vector3 ScreenToViewportPoint(Vector3 s)
 		{
 			return new Vector3((s.x / Screen.width - rect.x) / rect.width, (s.y / Screen.height - rect.y) / rect.height, s.z);
 		}

@@ -127,12 +127,11 @@ namespace UnityEngine
 	public class Collision2D
 	{
 		public Collider2D collider { get; internal set; }
-		public GameObject gameObject { get { return collider.gameObject; } }
 	}
 
 	public static class Physics2D
 	{
-		public static readonly Vector2 gravity = new Vector2(0f, -9.81f);
+		static readonly Vector2 gravity = new Vector2(0f, -9.81f);
 
 		static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 

@@ -69,12 +69,6 @@ namespace UnityEngine
 		{
 			floats[propertyName] = value;
 		}
-
-		public float GetFloat(string propertyName)
-		{
-			float value;
-			return floats.TryGetValue(propertyName, out value) ? value : 0f;
-		}
 	}
 
 	public class Mesh : Object
