@@ -68,9 +68,14 @@ namespace UnityEngine
 			callback(new List<IAchievement>(achievements.Values).ToArray());
 		}
 
+		/// <summary>Shows the reported achievements, on the console.</summary>
 		public static void ShowAchievementsUI()
 		{
 			Debug.Log("Achievements: " + achievements.Count + " reported");
+			foreach (Achievement achievement in achievements.Values)
+			{
+				Debug.Log("  " + achievement.id + " " + achievement.percentCompleted + "%");
+			}
 		}
 	}
 }
