@@ -55,6 +55,7 @@ public static class Scenes
 
 	static void BuildMain()
 	{
+		BuildAssets();
 		MetaManager metaManager = Obj("MetaManager", null).AddComponent<MetaManager>();
 		ConfigureMetaManager(metaManager, false);
 
@@ -171,6 +172,7 @@ public static class Scenes
 
 	static void BuildStage()
 	{
+		BuildAssets();
 		GameObject stage = Obj("Stage", null);
 		GamePlayManager game = stage.AddComponent<GamePlayManager>();
 		game.pinPrefab = pinPrefab;
@@ -229,7 +231,6 @@ public static class Scenes
 
 	static void ConfigureMetaManager(MetaManager metaManager, bool isStageTest)
 	{
-		BuildAssets();
 		metaManager.isStageTest = isStageTest;
 		metaManager.camerasPrefab = camerasPrefab;
 		metaManager.menuGamePlayLandscapePrefab = menuGamePlayLandscapePrefab;
