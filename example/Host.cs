@@ -21,6 +21,18 @@ public static class Host
 			return true;
 		}
 		string rest = line.Trim().Substring(words[0].Length).Trim();
+		try
+		{
+			return Run(words, rest);
+		}
+		catch (FormatException)
+		{
+			return false;
+		}
+	}
+
+	static bool Run(string[] words, string rest)
+	{
 		bool done;
 		switch (words[0].ToLowerInvariant())
 		{
