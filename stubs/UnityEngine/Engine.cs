@@ -171,11 +171,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void ParentChanged(GameObject go, bool wasActive)
-		{
-			ActiveChanged(go, wasActive);
-		}
-
 		internal static void EnabledChanged(Behaviour b)
 		{
 			if (Quiet(b.gameObject) || !b.awoken)

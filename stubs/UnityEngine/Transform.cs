@@ -32,7 +32,7 @@ namespace UnityEngine
 				}
 				position = worldPosition;
 				rotation = worldRotation;
-				Engine.ParentChanged(gameObject, was);
+				Engine.ActiveChanged(gameObject, was);
 			}
 		}
 
