@@ -130,8 +130,8 @@ public class LoadManager : MonoBehaviour
 		Soomla.Store.StoreEvents.OnBillingNotSupported += OnBillingNotSupported;
     	Soomla.Store.StoreEvents.OnRestoreTransactionsFinished += OnRestoreTransactionsFinished;
 		Soomla.Store.StoreEvents.OnUnexpectedErrorInStore += OnUnexpectedErrorInStore;
-		// The store must finish init, report no billing, or finish restoring transactions before
-		// loading can complete.
+		// The store must finish init, report no billing, finish restoring transactions, or report an
+		// unexpected error before loading can complete.
 		SoomlaStore.Initialize(new PlinkStore());
 	}
 

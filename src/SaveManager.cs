@@ -1739,7 +1739,12 @@ public class SaveManager
 						using (CryptoStream cs = new CryptoStream(ms, dec, CryptoStreamMode.Read))
 						{
 							byte[] buffer = new byte[source.Length];
-							int read = cs.ReadAtLeast(buffer, buffer.Length, false);
+							int read = 0;
+							int count;
+							while (read < buffer.Length && (count = cs.Read(buffer, read, buffer.Length - read)) > 0)
+							{
+								read += count;
+							}
 							return UTF8Encoding.UTF8.GetString(buffer, 0, read);
 						}
 					}

@@ -21,7 +21,7 @@ public class SocialManager : MonoBehaviour
 		}
 		else
 		{
-			Social.localUser.Authenticate(OnLoggedIn);
+			Social.localUser.Authenticate(OnLoggedInLater);
 		}
 	}
 
@@ -59,6 +59,19 @@ public class SocialManager : MonoBehaviour
 		{
 			onInitialized(success);
 		}
+	}
+
+	/// <summary>
+	/// A sign-in after the start's failed one reads the cloud copy before the next save writes it.
+	/// </summary>
+	private void OnLoggedInLater(bool success)
+	{
+		if (success)
+		{
+			SaveManager.LoadCloud();
+		}
+
+		OnLoggedIn(success);
 	}
 
 	private void OnLoggedIn(bool success)
