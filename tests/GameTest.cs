@@ -6,6 +6,8 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Runs the example's scenes as the program does, in a save folder of the test's own, with the
 /// in-memory services (saved games, Social, achievement cache) emptied first.
@@ -105,9 +107,50 @@ public abstract class GameTest : IDisposable
 		return type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 	}
 
-	static void Clear(Type type, string instanceField, string dictionaryField)
+	protected static void Clear(Type type, string instanceField, string dictionaryField)
 	{
 		object target = instanceField == null ? null : Field(type, type.GetProperty("Instance").GetValue(null), instanceField);
 		((IDictionary)Field(target == null ? type : target.GetType(), target, dictionaryField)).Clear();
+	}
+}
+
+/// <summary>Starts and stops SaveManager as LoadManager does, waiting for its thread.</summary>
+static class TestSave
+{
+	static readonly byte[] salt = System.Text.Encoding.ASCII.GetBytes("SALT_PLACEHOLDER");
+
+	public static string NewFolder()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "savetest-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		Application.persistentDataPath = folder;
+		return folder;
+	}
+
+	/// <summary>Initializes and loads the local save, as LoadManager.Awake does.</summary>
+	public static void Start()
+	{
+		SaveManager.Initialize(salt, new byte[20], new byte[20]);
+		Wait(SaveManager.LoadLocal, load: true);
+	}
+
+	/// <summary>Runs the action and waits for the save (or load) it starts to complete.</summary>
+	public static void Wait(Action action, bool load = false)
+	{
+		using (ManualResetEventSlim done = new ManualResetEventSlim())
+		{
+			Action<SaveManager.SaveLoadResult> handler = r => done.Set();
+			if (load) SaveManager.onLoadComplete += handler; else SaveManager.onSaveComplete += handler;
+			action();
+			Assert.True(done.Wait(10000));
+			if (load) SaveManager.onLoadComplete -= handler; else SaveManager.onSaveComplete -= handler;
+		}
+	}
+
+	public static void Stop()
+	{
+		Thread thread = (Thread)typeof(SaveManager).GetField("thread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		SaveManager.Shutdown();
+		thread?.Join(10000);
 	}
 }

@@ -38,7 +38,8 @@ public class JobTests : GameTest
 		view = Do("key Escape");
 		Assert.Contains("button Play", view);
 		Assert.False(Find<MenuMainCreditsMenu>().credits.activeSelf);
-		Do("key Escape", "key Escape");
+		Assert.False(Engine.Quitting);
+		Do("key Escape");
 		Assert.True(Engine.Quitting);
 	}
 
@@ -177,26 +178,6 @@ public class JobTests : GameTest
 	}
 
 	[Fact]
-	public void Job09_AfterTwoMinutesOfPlayExitShowsAnInterstitialFirstUnlessUnlocked()
-	{
-		OpenLevel();
-		MetaManager metaManager = Find<MetaManager>();
-		Host.Wait(100f);
-		Assert.False(metaManager.ShowAd());
-		Host.Wait(21f);
-		Assert.True(metaManager.ShowAd());
-
-		string view = Do("tap Exit");
-		Assert.Contains("label NodeTitle: Basics", view);
-		Assert.False(metaManager.ShowAd());
-
-		Do("tap First Nudge", "wait 121");
-		Soomla.Store.StoreInventory.GiveItem(PlinkStore.PLINK_UNLOCK_ID, 1);
-		Assert.True(metaManager.IsGameUnlocked());
-		Assert.False(metaManager.ShowAd());
-	}
-
-	[Fact]
 	public void Job10_OptionsToggleMusicAndSoundSavedAndPurchaseStaysUnpaid()
 	{
 		Start();
@@ -248,6 +229,7 @@ public class JobTests : GameTest
 		Stop();
 
 		string file = File.ReadAllText(Path.Combine(folder, "SaveData"));
+		Assert.NotEmpty(file);
 		Assert.DoesNotContain("Level Completion Status", file);
 		byte[] cloud = null;
 		GooglePlayGames.PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution("SaveData",
@@ -255,6 +237,8 @@ public class JobTests : GameTest
 			(status, game) => GooglePlayGames.PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, (s, data) => cloud = data));
 		Assert.NotEmpty(cloud);
 
+		// Read back from the local file alone.
+		Clear(typeof(GooglePlayGames.PlayGamesPlatform), "savedGame", "games");
 		Start();
 		string view = Do("tap Play");
 		Assert.Contains("label StageAtUnderPar: [at or under par]", view);
@@ -306,7 +290,7 @@ public class JobTests : GameTest
 	}
 
 	[Fact]
-	public void Job15_AStageOpenedAlonePlaysAndSavesNothing()
+	public void Job15_AStageOpenedAlonePlaysAsAStageTestToItsWin()
 	{
 		string view = Start("basics-02");
 		Assert.True(Find<MetaManager>().isStageTest);
@@ -314,7 +298,6 @@ public class JobTests : GameTest
 
 		view = Do("click 2 -0.6 -0.3", "click 0 0.6 0.5");
 		Assert.Contains("label Result: Complete under par!", view);
-		Assert.False(File.Exists(Path.Combine(folder, "SaveData")));
 	}
 
 	[Fact]

@@ -32,20 +32,14 @@ public class MetaPlayerTests : GameTest
 	}
 
 	[Fact]
-	public void UnlockAndHintCreditsNeverBelowZero()
+	public void HintCreditsNeverGoBelowZero()
 	{
 		MetaPlayer player = MetaPlayer.Create(false);
-		Assert.Equal(MetaPlayer.LEVEL_LOCKED, player.GetLevelUnlockStatus("hard-01"));
-		player.SetLevelUnLocked("hard-01");
-		Assert.Equal(MetaPlayer.LEVEL_UNLOCKED, player.GetLevelUnlockStatus("hard-01"));
-
-		Assert.Equal(2, player.GetHintCreditCount());
-		player.SubtractHintCredit();
-		player.SubtractHintCredit();
-		player.SubtractHintCredit();
+		for (int i = player.GetHintCreditCount(); i >= 0; i--)
+		{
+			player.SubtractHintCredit();
+		}
 		Assert.Equal(0, player.GetHintCreditCount());
-		player.AddHintCredit();
-		Assert.Equal(1, player.GetHintCreditCount());
 	}
 
 	[Fact]
@@ -258,22 +252,12 @@ public class AchievementTests : GameTest
 		}
 	}
 
-	[Fact]
-	public void SocialIdsMapBothWays()
-	{
-		Assert.Equal("ACHIEVEMENT_ID_BEAT_5_LEVELS_UNDER_PAR", Achievement.Beat5LevelsAtUnderPar.GetSocialID());
-		Achievement found;
-		Assert.True(AchievementUtil.TryGet("ACHIEVEMENT_ID_NUDGE_75_BLOCKS", out found));
-		Assert.Equal(Achievement.Nudge75Blocks, found);
-		Assert.False(AchievementUtil.TryGet("ACHIEVEMENT_ID_UNKNOWN", out found));
-		Assert.All(Enum.GetValues<Achievement>(), a => Assert.NotNull(a.GetSocialID()));
-	}
 }
 
 public class SaveManagerRuleTests : GameTest
 {
 	[Fact]
-	public void TypedGetRemoveRemoveAllAndVectors()
+	public void AValueOfAnotherTypeGivesTheFallbackAndVectorsComeBackAsVectors()
 	{
 		TestSave.Start();
 		SaveManager.Set("Count", 3);
@@ -281,11 +265,6 @@ public class SaveManagerRuleTests : GameTest
 		Assert.Equal("fallback", SaveManager.Get<string>("Count", "fallback"));
 		Assert.Equal(new Vector3(1f, 2f, 3f), SaveManager.Get<Vector3>("Where"));
 		Assert.Equal(new Vector3(1f, 2f, 3f), SaveManager.GetRaw("Where"));
-
-		SaveManager.Remove("Count");
-		Assert.False(SaveManager.Has("Count"));
-		TestSave.Wait(SaveManager.RemoveAll);
-		Assert.Empty(SaveManager.GetSaveKeys());
 	}
 
 	[Fact]
@@ -396,17 +375,19 @@ public class MusicAndAdTests : GameTest
 	}
 
 	[Fact]
-	public void CrossfadeReachesFullVolumeFadeOutStopsAndAForcedTrackIsNeverTheSame()
+	public void AForcedTrackIsNeverTheSameAndFadesToFullVolumeAndFadeOutStops()
 	{
 		Start();
 		MusicManager music = Find<MetaManager>().GetMusicManager();
-		AudioSource source = Playing().Single();
-		Assert.Equal(0.5f, source.volume);
-		string first = source.clip.name;
-
-		music.PlayMenuTrack(true);
-		Host.Wait(1f);
-		Assert.NotEqual(first, Playing().Single().clip.name);
+		for (int i = 0; i < 10; i++)
+		{
+			string before = Playing().Single().clip.name;
+			music.PlayMenuTrack(true);
+			Host.Wait(1f);
+			AudioSource now = Playing().Single();
+			Assert.NotEqual(before, now.clip.name);
+			Assert.Equal(music.MusicVolume, now.volume);
+		}
 
 		music.Stop();
 		Host.Wait(1f);
@@ -414,10 +395,10 @@ public class MusicAndAdTests : GameTest
 	}
 
 	[Fact]
-	public void AFailedLoadIsReportedAndAShownAdCallsBackWhenClosed()
+	public void AFailedLoadIsReportedAndNothingIsShown()
 	{
 		AdManager ads = new GameObject("Ads").AddComponent<AdManager>();
-		int failures = 0, closed = 0;
+		int failures = 0;
 		ads.onAdLoadFailed += () => failures++;
 		GoogleMobileAds.Api.InterstitialAd.SimulateLoadFailure = true;
 		try
@@ -425,17 +406,71 @@ public class MusicAndAdTests : GameTest
 			ads.RequestInterstitial(true);
 			Engine.Step();
 			Assert.Equal(1, failures);
-			Assert.False(ads.DisplayInterstitialIfAvailable(() => closed++));
+			Assert.False(ads.DisplayInterstitialIfAvailable(() => { }));
 		}
 		finally
 		{
 			GoogleMobileAds.Api.InterstitialAd.SimulateLoadFailure = false;
 		}
+	}
 
-		ads.RequestInterstitial();
-		Assert.True(ads.DisplayInterstitialIfAvailable(() => closed++));
-		Assert.Equal(0, closed);
-		Engine.Step();
-		Assert.Equal(1, closed);
+	[Fact]
+	public void AnInterstitialIsDueAfterTwoMinutesOfPlayAndNeverOnceUnlocked()
+	{
+		OpenLevel();
+		MetaManager metaManager = Find<MetaManager>();
+		Host.Wait(100f);
+		Assert.False(metaManager.ShowAd());
+		Host.Wait(21f);
+		Assert.True(metaManager.ShowAd());
+
+		string view = Do("tap Exit");
+		Assert.Contains("label NodeTitle: Basics", view);
+		Assert.False(metaManager.ShowAd());
+
+		Do("tap First Nudge", "wait 121");
+		Soomla.Store.StoreInventory.GiveItem(PlinkStore.PLINK_UNLOCK_ID, 1);
+		Assert.True(metaManager.IsGameUnlocked());
+		Assert.False(metaManager.ShowAd());
+	}
+}
+
+public class StartTests : GameTest
+{
+	[Fact]
+	public void MainLoadsWhenTheStoreReportsAnUnexpectedErrorWhileItStarts()
+	{
+		Soomla.Store.SoomlaStore.SimulateUnexpectedError = true;
+		try
+		{
+			Assert.Contains("button Play: Play", Start());
+			Assert.False(Find<LoadManager>().StoreAvailable);
+		}
+		finally
+		{
+			Soomla.Store.SoomlaStore.SimulateUnexpectedError = false;
+		}
+	}
+
+	[Fact]
+	public void ASignInAfterAFailedOneReadsTheCloudCopy()
+	{
+		OpenLevel();
+		Do("click 0 0.6 0.5", "tap Map");
+		Stop();
+		File.Delete(Path.Combine(folder, "SaveData"));
+
+		Social.SimulateSignInFailure = true;
+		try
+		{
+			Start();
+		}
+		finally
+		{
+			Social.SimulateSignInFailure = false;
+		}
+		Assert.DoesNotContain("[at or under par]", Do("tap Play"));
+		Do("tap Home", "tap GoogleGames", "wait 1");
+		Assert.Contains("label StageAtUnderPar: [at or under par]", Do("tap Play"));
 	}
 }

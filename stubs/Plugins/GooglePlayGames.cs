@@ -24,7 +24,6 @@ namespace GooglePlayGames
 
 		class Metadata : ISavedGameMetadata
 		{
-			public string Filename { get; set; }
 			public SavedGameMetadataUpdate Update;
 			public byte[] Data = new byte[0];
 		}
@@ -41,7 +40,7 @@ namespace GooglePlayGames
 				{
 					if (!games.TryGetValue(filename, out game))
 					{
-						game = new Metadata { Filename = filename };
+						game = new Metadata();
 						games[filename] = game;
 					}
 				}
@@ -87,7 +86,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
 	public interface ISavedGameMetadata
 	{
-		string Filename { get; }
 	}
 
 	public interface ISavedGameClient

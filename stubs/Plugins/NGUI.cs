@@ -16,10 +16,6 @@ public class EventDelegate
 	[SerializeField] string mMethodName;
 	[NonSerialized] Callback mCallback;
 
-	public EventDelegate()
-	{
-	}
-
 	public EventDelegate(Callback call)
 	{
 		mCallback = call;
@@ -175,8 +171,6 @@ public class UIButtonColor : MonoBehaviour
 	public enum State
 	{
 		Normal,
-		Hover,
-		Pressed,
 		Disabled,
 	}
 

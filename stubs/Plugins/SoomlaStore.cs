@@ -1,7 +1,8 @@
 // Stand-in for the Soomla.Store billing plug-in (a billing service, not rebuilt): the catalogue
 // comes from IStoreAssets; Initialize reports the store initialized, billing supported and the
 // restore finished. It answers unpaid: balances are 0 and BuyItem is cancelled a frame later, as a
-// viewer closing the purchase would. Only a test's own call to GiveItem records a purchase.
+// viewer closing the purchase would. Only a test's own call to GiveItem records a purchase; a test
+// may set SoomlaStore.SimulateUnexpectedError to have Initialize report an error instead.
 using System;
 using System.Collections.Generic;
 
@@ -58,11 +59,8 @@ namespace Soomla.Store
 		}
 	}
 
-	public class VirtualCurrency : VirtualItem
+	public class VirtualCurrency
 	{
-		public VirtualCurrency(string name, string description, string itemId) : base(name, description, itemId)
-		{
-		}
 	}
 
 	public abstract class PurchasableVirtualItem : VirtualItem
@@ -80,11 +78,8 @@ namespace Soomla.Store
 		}
 	}
 
-	public class VirtualCurrencyPack : PurchasableVirtualItem
+	public class VirtualCurrencyPack
 	{
-		public VirtualCurrencyPack(string name, string description, string itemId, PurchaseType purchaseType) : base(name, description, itemId, purchaseType)
-		{
-		}
 	}
 
 	public class VirtualGood : PurchasableVirtualItem
@@ -139,11 +134,19 @@ namespace Soomla.Store
 		internal static IStoreAssets assets;
 		internal static Queue<Action> pending = new Queue<Action>();
 
+		/// <summary>Test-facing: Initialize reports an unexpected error while this is set.</summary>
+		public static bool SimulateUnexpectedError;
+
 		public static void Initialize(IStoreAssets storeAssets)
 		{
 			assets = storeAssets;
 			pending.Clear();
 			new UnityEngine.GameObject("StoreEvents").AddComponent<StoreEventsPump>();
+			if (SimulateUnexpectedError)
+			{
+				StoreEvents.UnexpectedError("The store could not start");
+				return;
+			}
 			StoreEvents.Initialized();
 		}
 	}

@@ -37,7 +37,7 @@ namespace UnityEngine
 			Action build;
 			if (!scenes.TryGetValue(sceneName, out build))
 			{
-				Debug.LogError("Level '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+				Debug.LogError("No scene named '" + sceneName + "' is registered with the engine stand-in.");
 				return;
 			}
 			bool wasBuilding = building;

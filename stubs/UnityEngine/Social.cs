@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Social API (not Unity itself), as its own local platform does:
-// an in-memory local user that signs in, and achievements kept in memory.
+// an in-memory local user that signs in, and achievements kept in memory. A test may set
+// Social.SimulateSignInFailure to have sign-ins fail.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -31,8 +32,8 @@ namespace UnityEngine
 
 			public void Authenticate(Action<bool> callback)
 			{
-				authenticated = true;
-				callback(true);
+				authenticated = !SimulateSignInFailure;
+				callback(authenticated);
 			}
 		}
 
@@ -43,6 +44,9 @@ namespace UnityEngine
 			public bool completed { get { return percentCompleted >= 100.0; } }
 			public DateTime lastReportedDate { get; set; }
 		}
+
+		/// <summary>Test-facing: sign-ins fail while this is set.</summary>
+		public static bool SimulateSignInFailure;
 
 		static LocalUser user = new LocalUser();
 		static Dictionary<string, Achievement> achievements = new Dictionary<string, Achievement>();
