@@ -21,7 +21,7 @@ public class SocialManager : MonoBehaviour
 		}
 		else
 		{
-			Social.localUser.Authenticate(OnLoggedInLater);
+			Social.localUser.Authenticate(OnLoggedIn);
 		}
 	}
 
@@ -50,9 +50,6 @@ public class SocialManager : MonoBehaviour
 
 	private void OnAuthenticated(bool success)
 	{
-		// LoadManager waits for this second load result, which fails at once without a cloud.
-		SaveManager.LoadCloud();
-
 		OnLoggedIn(success);
 
 		if (null != onInitialized)
@@ -62,20 +59,13 @@ public class SocialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A sign-in after the start's failed one reads the cloud copy before the next save writes it.
+	/// Every sign-in reads the cloud copy before the next save writes it. LoadManager waits for the
+	/// start's load result, which fails at once without a cloud.
 	/// </summary>
-	private void OnLoggedInLater(bool success)
-	{
-		if (success)
-		{
-			SaveManager.LoadCloud();
-		}
-
-		OnLoggedIn(success);
-	}
-
 	private void OnLoggedIn(bool success)
 	{
+		SaveManager.LoadCloud();
+
 		if (success)
 		{
 			Social.LoadAchievements(AchievementManager.LoadAchievements);
