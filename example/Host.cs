@@ -253,7 +253,7 @@ public static class Host
 			}
 			foreach (TextMesh text in UnityEngine.Object.FindObjectsOfType<TextMesh>())
 			{
-				if (InView(text.transform, game.gameCamera))
+				if (InView(text.transform, game.gameCamera) && text.renderer.enabled)
 				{
 					view.AppendLine("text " + text.name + ": " + text.text);
 				}

@@ -45,6 +45,11 @@ public class AchievementPopUp : MonoBehaviour
 		}
 	}
 	
+	void OnDestroy()
+	{
+		AchievementManager.onUnlockAchievement -= OnUnlocked;
+	}
+	
 	
 	//Add the achievement to the queue
 	private void OnUnlocked(Achievement achievement)

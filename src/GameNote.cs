@@ -62,6 +62,10 @@ public class GameNote : MonoBehaviour
             showNote = true;
         }
         
-        gameObject.SetActive(showNote);
+        // Only the renderers are hidden, so LateUpdate keeps running and the note comes back when
+        // the orientation does.
+        foreach (Renderer noteRenderer in GetComponentsInChildren<Renderer>()) {
+            noteRenderer.enabled = showNote;
+        }
     }
 }

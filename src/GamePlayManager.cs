@@ -319,7 +319,7 @@ public class GamePlayManager : MonoBehaviour
 				GamePlayBlock block;
 				Utils.Pick2DPrecise<GamePlayBlock>(playerAction.positionWorld, GameGlobal.layerBlocksActiveMask, out block);
 				
-				if(null != block && false == block.IsPinned() && false == block.IsImmovableBlock)
+				if(null != block && false == block.IsPinned() && block.IsRemovable)
 				{
 					CaptureUndoState();
 					IncrementMoveCount();
@@ -334,7 +334,7 @@ public class GamePlayManager : MonoBehaviour
 				GamePinTarget pinTarget;
 				Utils.Pick2DPrecise<GamePinTarget>(playerAction.positionWorld, GameGlobal.layerPinTargetsMask, out pinTarget);
 				
-				if(null != pinTarget)
+				if(null != pinTarget && (pinTarget.IsPinned() || 0 < playerPinsRemaining))
 				{
 					CaptureUndoState();
 					if(pinTarget.IsPinned())

@@ -122,7 +122,7 @@ public class GamePlayUI : MenuGameBase
 				// Track the width of what we're looking at.
 				float widthScene = b.max.x - b.min.x;
 				// Tool strip width in world units, scaled by the UI root and the camera size.
-				float widthTimePick = this.bounds.size.x * this.uiRoot.transform.localScale.x * cam.orthographicSize;
+				float widthTimePick = this.bounds.size.x / this.uiCamera.orthographicSize * this.uiRoot.transform.localScale.x * cam.orthographicSize;
 				float widthBounds = widthScene + widthTimePick;
 
 				// Determine if there's left-over space in the viewport.

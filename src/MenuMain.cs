@@ -76,7 +76,7 @@ public class MenuMain : MetaMenu
         }
 
         // Stop camera path
-        cameraPath = null;
+        SetCameraPath(null);
 
         // Move camera to node, update focus
         uiCameraXform.localPosition = node.transform.localPosition;

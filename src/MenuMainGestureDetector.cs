@@ -31,6 +31,9 @@ public class MenuMainGestureDetector : MonoBehaviour
         // zoom.
         dragPosDelta *= uiCamera.orthographicSize;
         dragDisplacement += dragPosDelta;
+        if (null != onDrag) {
+            onDrag(dragPosDelta);
+        }
     }
 
     //
@@ -47,6 +50,9 @@ public class MenuMainGestureDetector : MonoBehaviour
         // are ignored.
         if ((velocity > 400.0f) && (null != onSwipe)) {
             onSwipe(dragDisplacement);
+        }
+        if (null != onDragRelease) {
+            onDragRelease();
         }
     }
 }

@@ -134,11 +134,11 @@ public class MenuMainStageMenu : MenuMainNode
 
         metaManager = GameObject.FindObjectOfType<MetaManager>();
 
-        // Each line of the resource must be "name,title"; a line without a comma, including a
-        // trailing blank line, makes pair[1] throw.
+        // Each line of the resource must be "name,title"; blank lines, a trailing one included, are
+        // skipped.
         TextAsset stageListFile = Resources.Load(stageFileName) as TextAsset;
         string stageListText = stageListFile.text;
-        string[] lines = stageListText.Split("\n"[0]);
+        string[] lines = stageListText.Split("\n"[0], System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries);
 
         string[] nameList = new string[lines.Length];
         string[] titleList = new string[lines.Length];

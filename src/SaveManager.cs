@@ -625,7 +625,7 @@ public class SaveManager
 					}
 				}
 	
-				if (data.GetType().IsSubclassOf(typeof(T)) || data.GetType() == typeof(T))
+				if (typeof(T).IsAssignableFrom(data.GetType()))
 				{
 					loadValue = (T)data;
 				}
@@ -987,7 +987,7 @@ public class SaveManager
 			{
 				if (cloudSupport)
 				{
-					dictionary.Add(kvp.Key, kvp.Value);
+					dictionary.Add(kvp.Key, new SaveData(kvp.Value.data, kvp.Value.localOnly));
 					if (!kvp.Value.localOnly)
 					{
 						cloudDictionary.Add(kvp.Key, kvp.Value.data);
@@ -995,7 +995,7 @@ public class SaveManager
 				}
 				else
 				{
-					dictionary.Add(kvp.Key, kvp.Value);
+					dictionary.Add(kvp.Key, new SaveData(kvp.Value.data, kvp.Value.localOnly));
 				}
 			}
 		}
@@ -1084,17 +1084,16 @@ public class SaveManager
 					string passwordStr = System.Text.Encoding.ASCII.GetString(passwordBytes);
 					byte[] encryptedData = Encrypt(serializedData, passwordStr);
 					
-					bw = new BinaryWriter(File.Open(saveDataPath, FileMode.Create, FileAccess.Write));
 					if (encryptedData != null)
 					{
+						bw = new BinaryWriter(File.Open(saveDataPath, FileMode.Create, FileAccess.Write));
 						bw.Write(encryptedData);
+						bw.Flush();
+						bw.Close();
+						bw = null;
+						
+						saveLocal = true;
 					}
-					
-					bw.Flush();
-					bw.Close();
-					bw = null;
-					
-					saveLocal = true;
 				}
 				catch (Exception e)
 				{
@@ -1239,6 +1238,7 @@ public class SaveManager
 										}
 										if (gpgSaveGameWriteComplete)
 										{
+											saveGame = gpgSaveGame;
 											break;
 										}
 									}
@@ -1251,7 +1251,7 @@ public class SaveManager
 							}
 						}
 						
-						saveCloud = processed;
+						saveCloud = processed && saveGame != null;
 					}
 					catch (Exception e)
 					{
@@ -1579,7 +1579,7 @@ public class SaveManager
 						}
 					}
 					
-					gotCloud = processed;
+					gotCloud = processed && data != null;
 				}
 				catch (Exception e)
 				{
@@ -1788,6 +1788,10 @@ public class SaveManager
 		lock (gpgLock)
 		{
 			gpgSaveGameWriteComplete = true;	
+			if (status != GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success)
+			{
+				gpgSaveGame = null;
+			}
 			Monitor.PulseAll(gpgLock);
 		}
 	}

@@ -66,13 +66,20 @@ public abstract class GameTest : IDisposable
 		return Do("tap Play", "tap First Nudge");
 	}
 
-	/// <summary>Ends the run as the program's end does, and waits for the save thread.</summary>
+	/// <summary>
+	/// Ends the run as the program's end does, waits for the save thread, and forgets what was
+	/// loaded, as the next run's new process would.
+	/// </summary>
 	protected static void Stop()
 	{
 		Thread thread = (Thread)Field(typeof(SaveManager), null, "thread");
 		Engine.Reset();
 		SaveManager.Shutdown();
 		thread?.Join(10000);
+		foreach (string loaded in new[] { "localLoaded", "cloudLoaded" })
+		{
+			typeof(SaveManager).GetField(loaded, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		}
 	}
 
 	protected static void Restart()

@@ -28,8 +28,15 @@ public class JobTests : GameTest
 		Assert.DoesNotContain("AchievementsButton", view);
 		Assert.Equal(1.2f, Find<UICamera>().camera.orthographicSize);
 
+		MenuMainGestureDetector detector = Find<MenuMainGestureDetector>();
+		Vector2 dragged = Vector2.zero;
+		bool released = false;
+		detector.onDrag += delta => dragged += delta;
+		detector.onDragRelease += () => released = true;
 		view = Do("swipe 0 -400");
 		Assert.Contains("label NodeTitle: Basics", view);
+		Assert.Equal(-400f * 1.2f, dragged.y, 2);
+		Assert.True(released);
 		view = Do("tap Home");
 		Assert.Contains("button Play", view);
 
@@ -38,6 +45,12 @@ public class JobTests : GameTest
 		view = Do("key Escape");
 		Assert.Contains("button Play", view);
 		Assert.False(Find<MenuMainCreditsMenu>().credits.activeSelf);
+
+		// Escape while the camera is still on its way to Basics: the title keeps the focus.
+		detector.onSwipe(new Vector2(0f, -400f));
+		view = Do("key Escape");
+		Assert.Contains("button Play", view);
+		Assert.DoesNotContain("HomeButton", view);
 		Assert.False(Engine.Quitting);
 		Do("key Escape");
 		Assert.True(Engine.Quitting);
@@ -46,7 +59,18 @@ public class JobTests : GameTest
 	[Fact]
 	public void Job03_StageGroupsListLevelsProgressAndWhatLockedGroupsNeed()
 	{
-		Start();
+		// A stage list saved with a trailing newline lists the same levels.
+		string basics = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Stages", "basics.txt");
+		string list = File.ReadAllText(basics);
+		File.WriteAllText(basics, list + "\n");
+		try
+		{
+			Start();
+		}
+		finally
+		{
+			File.WriteAllText(basics, list);
+		}
 		string view = Do("tap Play");
 		Assert.Contains("button LevelButton: First Nudge", view);
 		Assert.Contains("off LevelButton: Take It Away", view);
@@ -83,7 +107,10 @@ public class JobTests : GameTest
 	public void Job05_NudgeRemovePinAndUnpinCountMoves()
 	{
 		OpenLevel();
-		string view = Do("click 2 -0.6 -0.3");
+		string view = Do("click 2 0.6 0.5");
+		Assert.Contains("block Goal Block", view);
+		Assert.Contains("label Moves: 0", view);
+		view = Do("click 2 -0.6 -0.3");
 		Assert.DoesNotContain("Heavy Block", view);
 		Assert.Contains("label Moves: 1", view);
 
@@ -303,15 +330,20 @@ public class JobTests : GameTest
 	[Fact]
 	public void Job16_TrailNotesCamerasAndLineToolsInPlay()
 	{
-		OpenLevel();
+		string view = OpenLevel();
+		Assert.Contains("text Note Landscape", view);
+		Assert.DoesNotContain("Note Portrait", view);
 		Do("click 0 0.6 0.5");
 		Assert.True(Find<GameAnnotationPath>().transform.FindChild("Block Path").childCount > 5);
-		Assert.Null(GameObject.FindObjectsOfType<GameNote>().FirstOrDefault(n => n.name == "Note Portrait"));
-		Assert.NotNull(GameObject.FindObjectsOfType<GameNote>().FirstOrDefault(n => n.name == "Note Landscape"));
 		Assert.Equal(1.4f, Find<GameInterstitialCamera>().camera.orthographicSize, 3);
 		Camera viewport = Find<UIViewport>().camera;
 		Assert.Equal(viewport.rect.height, viewport.orthographicSize, 3);
 		Assert.True(viewport.rect.height > 0f && viewport.rect.height < 1f);
+
+		Screen.SetResolution(720, 1280, true);
+		view = Do("wait 0.1");
+		Assert.Contains("text Note Portrait", view);
+		Assert.DoesNotContain("Note Landscape", view);
 
 		GameObject tools = new GameObject("Line Tools");
 		Assert.False(tools.AddComponent<LineMeshCreator>().enabled);

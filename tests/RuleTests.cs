@@ -275,6 +275,49 @@ public class SaveManagerRuleTests : GameTest
 		Assert.Empty(SaveManager.GetSaveKeys());
 		Assert.Equal(2, MetaPlayer.Create(false).GetHintCreditCount());
 	}
+
+	[Fact]
+	public void ACloudCopyThatFailsToOpenOrCommitIsReportedUnsavedAndOneNotReadIsNotOverwritten()
+	{
+		OpenLevel();
+		Do("click 0 0.6 0.5", "tap Map", "tap Back", "tap Options");
+		List<SaveManager.SaveLoadResult> results = new List<SaveManager.SaveLoadResult>();
+		SaveManager.onSaveComplete += results.Add;
+		try
+		{
+			GooglePlayGames.PlayGamesPlatform.SimulateOpenFailure = true;
+			Do("tap Music");
+			GooglePlayGames.PlayGamesPlatform.SimulateOpenFailure = false;
+			GooglePlayGames.PlayGamesPlatform.SimulateCommitFailure = true;
+			Do("tap Music");
+		}
+		finally
+		{
+			SaveManager.onSaveComplete -= results.Add;
+			GooglePlayGames.PlayGamesPlatform.SimulateOpenFailure = false;
+			GooglePlayGames.PlayGamesPlatform.SimulateCommitFailure = false;
+		}
+		Assert.NotEmpty(results);
+		Assert.All(results, r => Assert.Equal(SaveManager.SaveLoadResult.SuccessLocalFailCloud, r));
+
+		// Another device whose cloud read fails: its own saves leave the cloud copy as it was.
+		Stop();
+		TestSave.NewFolder();
+		GooglePlayGames.PlayGamesPlatform.SimulateOpenFailure = true;
+		try
+		{
+			Start();
+		}
+		finally
+		{
+			GooglePlayGames.PlayGamesPlatform.SimulateOpenFailure = false;
+		}
+		Do("tap Options", "tap Music");
+		Stop();
+		TestSave.NewFolder();
+		Start();
+		Assert.Contains("label StageAtUnderPar: [at or under par]", Do("tap Play"));
+	}
 }
 
 public class LocalizationTests

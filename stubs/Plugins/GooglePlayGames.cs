@@ -1,5 +1,6 @@
 // Stand-in for the GooglePlayGames plug-in's saved games (a cloud save service, not rebuilt):
-// saved games are opened, read and committed in memory, and every call answers Success.
+// saved games are opened, read and committed in memory, and every call answers Success unless a
+// test has asked an open or a commit to fail, as a network error would.
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -11,6 +12,9 @@ namespace GooglePlayGames
 	{
 		static readonly PlayGamesPlatform instance = new PlayGamesPlatform();
 		readonly ISavedGameClient savedGame = new MemorySavedGameClient();
+
+		/// <summary>Test-facing: opens (or commits) answer InternalError and no saved game.</summary>
+		public static bool SimulateOpenFailure, SimulateCommitFailure;
 
 		public static PlayGamesPlatform Instance
 		{
@@ -35,6 +39,11 @@ namespace GooglePlayGames
 			public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
 				Action<SavedGameRequestStatus, ISavedGameMetadata> completedCallback)
 			{
+				if (SimulateOpenFailure)
+				{
+					completedCallback(SavedGameRequestStatus.InternalError, null);
+					return;
+				}
 				Metadata game;
 				lock (games)
 				{
@@ -55,6 +64,11 @@ namespace GooglePlayGames
 			public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
 				Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
 			{
+				if (SimulateCommitFailure)
+				{
+					callback(SavedGameRequestStatus.InternalError, null);
+					return;
+				}
 				Metadata game = (Metadata)metadata;
 				game.Data = updatedBinaryData;
 				game.Update = updateForMetadata;
@@ -77,6 +91,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	public enum SavedGameRequestStatus
 	{
 		Success = 1,
+		InternalError = -2,
 	}
 
 	public enum ConflictResolutionStrategy

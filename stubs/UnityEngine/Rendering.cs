@@ -8,6 +8,7 @@ namespace UnityEngine
 	{
 		[SerializeField] Material shared;
 		[System.NonSerialized] Material instance;
+		public bool enabled = true;
 
 		public Material sharedMaterial
 		{
