@@ -226,7 +226,8 @@ public static class Host
 
 	/// <summary>
 	/// What the cameras show: labels in the UI camera's view with their text, enabled buttons,
-	/// and in the game camera's view the blocks, pins and texts with their positions; then the music.
+	/// and in the game camera's view the blocks with their positions and pins, and the visible texts;
+	/// then the music.
 	/// </summary>
 	public static string View()
 	{
