@@ -68,7 +68,7 @@ public class LoadManager : MonoBehaviour
 			if (this.windowedWidth == -1 &&
 				this.localSaveDataLoaded)
 			{
-				this.windowedWidth = SaveManager.Get<int>("WindowedWidth", 1024);
+				this.windowedWidth = SaveManager.Get<int>(MenuMainOptionsMenu.SAVE_WINDOWED_WIDTH, 1024);
 			}
 			return this.windowedWidth;
 		}
@@ -81,7 +81,7 @@ public class LoadManager : MonoBehaviour
 			}
 
 			this.windowedWidth = value;
-			SaveManager.Set<int>("WindowedWidth", this.windowedWidth, true /* forceWrite */);
+			SaveManager.Set<int>(MenuMainOptionsMenu.SAVE_WINDOWED_WIDTH, this.windowedWidth, true /* localOnly */);
 		}
 	}
 
@@ -92,7 +92,7 @@ public class LoadManager : MonoBehaviour
 			if (this.windowedHeight == -1 &&
 				this.localSaveDataLoaded)
 			{
-				this.windowedHeight = SaveManager.Get<int>("WindowedHeight", 768);
+				this.windowedHeight = SaveManager.Get<int>(MenuMainOptionsMenu.SAVE_WINDOWED_HEIGHT, 768);
 			}
 			return this.windowedHeight;
 		}
@@ -104,7 +104,7 @@ public class LoadManager : MonoBehaviour
 			}
 
 			this.windowedHeight = value;
-			SaveManager.Set<int>("WindowedHeight", this.windowedHeight, true /* forceWrite */);
+			SaveManager.Set<int>(MenuMainOptionsMenu.SAVE_WINDOWED_HEIGHT, this.windowedHeight, true /* localOnly */);
 		}
 	}
 

@@ -237,7 +237,7 @@ public class MenuGameWin : MenuGameBase
         
         // The upgrade button is hidden only when the ad-removal item is now owned; any other item
         // brings the button back.
-        if (item.ID == "no_ad_purchase" && item.GetBalance() > 0) {
+        if (item.ID == PlinkStore.PLINK_UNLOCK_ID && item.GetBalance() > 0) {
 			upgradeObject.SetActive(false);
 		} else {
 			UIButton button;

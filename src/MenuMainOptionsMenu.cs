@@ -144,7 +144,7 @@ public class MenuMainOptionsMenu : MenuMainNode
 
         // The upgrade button is hidden only if this exact item now has a positive balance; any
         // other completed purchase just re-enables it.
-        if(item.ID == "no_ad_purchase" && item.GetBalance() > 0) 
+        if(item.ID == PlinkStore.PLINK_UNLOCK_ID && item.GetBalance() > 0) 
         {
             // remove purchase button
             upgradeOption.SetActive(false);

@@ -326,7 +326,7 @@ public class MetaManager : MonoBehaviour
             {
                 try
                 {
-                    gameUnlocked = Soomla.Store.StoreInventory.GetItemBalance("no_ad_purchase") > 0;
+                    gameUnlocked = Soomla.Store.StoreInventory.GetItemBalance(PlinkStore.PLINK_UNLOCK_ID) > 0;
                 }
                 catch (System.Exception)
                 {
@@ -364,7 +364,7 @@ public class MetaManager : MonoBehaviour
             {
                 try
                 {
-                    Soomla.Store.StoreInventory.BuyItem("no_ad_purchase");
+                    Soomla.Store.StoreInventory.BuyItem(PlinkStore.PLINK_UNLOCK_ID);
                     // Returning true means the purchase started, not that it finished.
                     // OnMarketPurchaseComplete sets the unlock.
                     return true;
@@ -562,7 +562,7 @@ public class MetaManager : MonoBehaviour
 
         soundManagerInstance = Instantiate(soundManager, Vector3.zero, Quaternion.identity) as SoundManager;
         soundManagerInstance.transform.parent = transform;
-        soundManagerInstance.SoundEnabled = SaveManager.Get<bool>("Sound Save", true);
+        soundManagerInstance.SoundEnabled = SaveManager.Get<bool>(MenuMainOptionsMenu.SAVE_SOUND, true);
 
         musicManagerInstance = Instantiate(musicManager, Vector3.zero, Quaternion.identity) as MusicManager;
         musicManagerInstance.transform.parent = transform;
@@ -687,7 +687,7 @@ public class MetaManager : MonoBehaviour
 
     void OnMarketPurchaseComplete(Soomla.Store.PurchasableVirtualItem item, string payload, Dictionary<string, string> extras)
     {
-        if (item.ID == "no_ad_purchase" && item.GetBalance() > 0)
+        if (item.ID == PlinkStore.PLINK_UNLOCK_ID && item.GetBalance() > 0)
         {
             gameUnlockInitialized = true;
             gameUnlocked = true;

@@ -115,7 +115,7 @@ public class MetaPlayer
 	public int GetLevelCompletionStatus( string levelName )
 	{
 		if ( isStageTest )
-			return 0;
+			return MetaPlayer.LEVEL_UNPLAYED;
 		
 		string key = MetaPlayer.LEVEL_COMPLETION_STATUS + levelName;
 		
