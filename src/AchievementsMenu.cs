@@ -30,7 +30,7 @@ public class AchievementsMenu : MenuMainNode
 			}
 			else if(isUnlocked1 && isUnlocked2)
 			{
-			   return (AchievementUtil.GetUnlockedTime(item1.achievement)).CompareTo(AchievementUtil.GetUnlockedTime(item2.achievement));
+			   return AchievementUtil.GetUnlockedTime(item1.achievement).CompareTo(AchievementUtil.GetUnlockedTime(item2.achievement));
 			}
 			//if they are not unlocked, sort them by enum order
 			else
@@ -50,7 +50,7 @@ public class AchievementsMenu : MenuMainNode
 			Achievement achievement = (Achievement)achievements.GetValue(i);
 			GameObject achievementItemObj = NGUITools.AddChild(scrollViewTable.gameObject, 
 				achievementItemPrefab);
-			AchievementItem item = achievementItemObj.gameObject.GetComponent<AchievementItem>();
+			AchievementItem item = achievementItemObj.GetComponent<AchievementItem>();
 			item.achievement = achievement;
 		}
 		

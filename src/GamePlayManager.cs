@@ -398,7 +398,7 @@ public class GamePlayManager : MonoBehaviour
 		{
 			if(metaManager.menuGamePlayLandscape.IsDraggingPin()
 			   || metaManager.menuGamePlayPortrait.IsDraggingPin()
-			   || Input.GetMouseButton((int)(GameGlobal.InputButton.Add)))
+			   || Input.GetMouseButton((int)GameGlobal.InputButton.Add))
 			{
 				pinTargetMaterialColorDelay -= Time.deltaTime;
 				if(pinTargetMaterialColorDelay <= 0f)
@@ -412,8 +412,8 @@ public class GamePlayManager : MonoBehaviour
 		}
 
 		// Update edit actions
-		Vector2 mousePosWorld = (Vector2)gameCamera.ScreenToWorldPoint(Input.mousePosition);
-		if(Input.GetMouseButtonDown((int)(GameGlobal.InputButton.Nudge)))
+		Vector2 mousePosWorld = gameCamera.ScreenToWorldPoint(Input.mousePosition);
+		if(Input.GetMouseButtonDown((int)GameGlobal.InputButton.Nudge))
 		{
 			GamePinTarget pinTarget = null;
 			Utils.Pick2D<GamePinTarget>(mousePosWorld, GameGlobal.layerPinTargetsMask, out pinTarget);
@@ -426,11 +426,11 @@ public class GamePlayManager : MonoBehaviour
 				playerAction.Set(PlayerAction.Type.Wake, mousePosWorld);
 			}
 		}
-		if(Input.GetMouseButtonUp((int)(GameGlobal.InputButton.Add)))
+		if(Input.GetMouseButtonUp((int)GameGlobal.InputButton.Add))
 		{
 			PinBlock(mousePosWorld);
 		}
-		if(Input.GetMouseButtonDown((int)(GameGlobal.InputButton.Remove)))
+		if(Input.GetMouseButtonDown((int)GameGlobal.InputButton.Remove))
 		{
 			RemoveBlock(mousePosWorld);
 		}
@@ -475,7 +475,7 @@ public class GamePlayManager : MonoBehaviour
 	{
 		for(int i = 0;i < levelHints.Length;++i)
 		{
-			if(false == levelHints[i].gameObject.activeSelf)
+			if(false == levelHints[i].activeSelf)
 				return i;
 		}
 		return levelHints.Length;

@@ -188,7 +188,7 @@ public class LoadManager : MonoBehaviour
 					!MetaManager.IsPlatformLinux() &&
 					!this.Fullscreen)
 				{
-					float aspect = (float)Screen.width / (float)Screen.height;
+					float aspect = (float)Screen.width / Screen.height;
 
 					// First, check if the aspect ratio is too skinny resp. too fat.
 					if (aspect > 3f)

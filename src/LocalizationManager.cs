@@ -76,7 +76,7 @@ public class LocalizationManager
 		var systemLanguageNames = Enum.GetValues(typeof(SystemLanguage));
 		foreach (var systemLanguageName in systemLanguageNames)
 		{
-			var systemLanguageNameString = ((SystemLanguage)(int)systemLanguageName).ToString();
+			var systemLanguageNameString = systemLanguageName.ToString();
 			LocalizationManager.LoadStringsForLanguage(systemLanguageNameString);
 		}
 

@@ -152,7 +152,7 @@ public class MetaCameraPath : MonoBehaviour
                 }
             }
         }
-        pathMaterial.color = (Color) (isValid ? pathColorEnabled : pathColorDisabled);
+        pathMaterial.color = isValid ? pathColorEnabled : pathColorDisabled;
     }
 
     Material pathMaterial;
@@ -293,7 +293,7 @@ public class MetaCameraPath : MonoBehaviour
 
         // check for dest
         if ( ( (playCommand == Command.PLAY_FORWARD) && (path.GetLength() == displacement) ) ||
-             ( (playCommand == Command.PLAY_BACKWARD) && (displacement == 00f) ) ) {
+             ( (playCommand == Command.PLAY_BACKWARD) && (displacement == 0f) ) ) {
             // Arrived!
             if (onReachedDest != null ) {
                 onReachedDest(GetDestNode());

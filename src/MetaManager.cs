@@ -347,7 +347,7 @@ public class MetaManager : MonoBehaviour
 
     public bool UnlockGame()
     {
-        System.Boolean doIt = false;
+        bool doIt = false;
         // The lock and the in-progress flag stop a second BuyItem call while a purchase is
         // pending. The flag is cleared only by the store event handlers.
         if (IsMarketAvailable() && !IsGameUnlocked())
@@ -451,7 +451,7 @@ public class MetaManager : MonoBehaviour
                 List<MenuMainStageMenu> prevNodeList = nextNodeList[nextNodeCount].GetPrevNodeList();
                 StageList nodeStageList = null;
 
-                List<System.Boolean> completenessListShortCut = new List<bool>();
+                List<bool> completenessListShortCut = new List<bool>();
                 bool allCompleted = true;
                 // Skips nodes that are already open, judged by their first stage.
                 if (MetaPlayer.LEVEL_UNLOCKED == player.GetLevelUnlockStatus(nextNodeList[nextNodeCount].GetStageList().GetNameAtIndex(0)))
@@ -460,8 +460,7 @@ public class MetaManager : MonoBehaviour
                 for (int prevNodeCount = 0; prevNodeCount < prevNodeList.Count; prevNodeCount++)
                 {
                     nodeStageList = prevNodeList[prevNodeCount].GetStageList();
-                    int totalLevel1 = nodeStageList.GetLength();
-                    if (GetCompletionPercentage(nodeStageList, totalLevel1) >= 0.5f)
+                    if (GetCompletionPercentage(nodeStageList, nodeStageList.GetLength()) >= 0.5f)
                     {
                         completenessListShortCut.Add(true);
                     }
@@ -628,8 +627,8 @@ public class MetaManager : MonoBehaviour
         // Falls back to instantiating the cameras prefab when the scene has no UIRoot.
         if (null == uiRoot)
         {
-            var tmp = Instantiate(camerasPrefab) as GameObject;
-            uiRoot = tmp.GetComponentInChildren<UIRoot>();
+            var cameras = Instantiate(camerasPrefab) as GameObject;
+            uiRoot = cameras.GetComponentInChildren<UIRoot>();
         }
         var lists = new List<MetaMenu>();
         menuGamePlayLandscape = CreateMenu<GamePlayUI>(uiRoot, menuGamePlayLandscapePrefab, ref lists);
@@ -647,8 +646,7 @@ public class MetaManager : MonoBehaviour
         // calls from failing on an empty array.
         if (isStageTest)
         {
-            string empty = string.Empty;
-            stages = new StageList(new string[] { empty }, new string[] { empty });
+            stages = new StageList(new string[] { string.Empty }, new string[] { string.Empty });
         }
     }
 

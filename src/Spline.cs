@@ -59,8 +59,8 @@ internal abstract class Spline
 			upperLen = lengthAtSample[lowerSample];
 		}
 		// Example: samples 0 and 2 with displacement 1 gives mix 0.5 and offset 0.025.
-		float mix = ((float)displacement - lowerLen) / (float)(upperLen - lowerLen);
-		float offset = ((float)(lowerSample - 1) + mix) * sampleInterval;
+		float mix = (displacement - lowerLen) / (upperLen - lowerLen);
+		float offset = (lowerSample - 1 + mix) * sampleInterval;
 		return offset;
 	}
 
@@ -83,7 +83,7 @@ internal abstract class Spline
 		{
 			offset += sampleInterval;
 			Vector3 nextPosition = CalcPositionAtOffset(offset);
-			length += (Vector3.Distance(position, nextPosition));
+			length += Vector3.Distance(position, nextPosition);
 			lengthAtSample[i] = length;
 			position = nextPosition;
 		}
