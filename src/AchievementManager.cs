@@ -337,24 +337,24 @@ public class AchievementManager
 	/// </summary>
 	private static bool CheckBeatMasters(MetaPlayer player)
 	{
-		bool beatBasics = false;
+		bool beatMasters = false;
 		
 		for(int i=0; i<masterLevels.Length; i++)
 		{
 			if(player.GetLevelCompletionStatus(masterLevels[i]) == MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR ||
 			   player.GetLevelCompletionStatus(masterLevels[i]) == MetaPlayer.LEVEL_COMPLETE_OVER_PAR)
 			{
-				beatBasics = true;
+				beatMasters = true;
 			}
 			else
 			{
 				//We don't need to go through the rest
-				beatBasics = false;
+				beatMasters = false;
 				break;
 			}
 		}
 		
-		return beatBasics;
+		return beatMasters;
 	}
 	
 	private static bool CheckLevelUnderPar(int actualMovesCount, int movesCountPar)

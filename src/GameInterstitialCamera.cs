@@ -34,8 +34,8 @@ public class GameInterstitialCamera : MonoBehaviour
             float uiWidth = gameUIBoundsLandscape.size.x * uiRoot.transform.localScale.x * cam.orthographicSize;
             float spaceNeeded = stageWidth + uiWidth;
             
-            float spaceExtra = cam.orthographicSize * cam.aspect * 2.0f;
-            float spaceDelta = Mathf.Clamp(spaceExtra - (spaceNeeded + 0.2f), 0.1f, 0.2f);
+            float spaceVisible = cam.orthographicSize * cam.aspect * 2.0f;
+            float spaceDelta = Mathf.Clamp(spaceVisible - (spaceNeeded + 0.2f), 0.1f, 0.2f);
             spaceNeeded += spaceDelta;
             
             camPos.x = spaceNeeded/2.0f + (boundsStage.min.x - uiWidth - spaceDelta);
@@ -53,9 +53,9 @@ public class GameInterstitialCamera : MonoBehaviour
             float uiHeight = gameUIBoundsPortrait.size.y / uiCamera.orthographicSize * uiRoot.transform.localScale.y * cam.orthographicSize;
             float spaceNeeded = stageHeight + uiHeight;
             
-            float spaceExtra = cam.orthographicSize * 2.0f;
+            float spaceVisible = cam.orthographicSize * 2.0f;
             // The clamp has equal bounds, so spaceDelta is always 0.1.
-            float spaceDelta = Mathf.Clamp((spaceExtra - (spaceNeeded + 0.2f))/3.0f, 0.1f, 0.1f);
+            float spaceDelta = Mathf.Clamp((spaceVisible - (spaceNeeded + 0.2f))/3.0f, 0.1f, 0.1f);
             spaceNeeded += spaceDelta;
             
             camPos.x = boundsStage.center.x;

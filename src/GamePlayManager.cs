@@ -209,13 +209,13 @@ public class GamePlayManager : MonoBehaviour
 		byte[] bytes = SaveManager.Get<byte[]>(stateFilePath, null);
 		if(false == metaManager.isStageTest && null != bytes && 0 < bytes.Length)
 		{
-			using(var memoryStreaem = new MemoryStream(bytes))
+			using(var memoryStream = new MemoryStream(bytes))
 			{
 				BinaryFormatter formatter = new BinaryFormatter();
-				if(stageFileVersion == (int)formatter.Deserialize(memoryStreaem)
-				   && stateFileVersion == (int)formatter.Deserialize(memoryStreaem))
+				if(stageFileVersion == (int)formatter.Deserialize(memoryStream)
+				   && stateFileVersion == (int)formatter.Deserialize(memoryStream))
 				{
-					int levelHintsVisibleEndIndex = (int)formatter.Deserialize(memoryStreaem);
+					int levelHintsVisibleEndIndex = (int)formatter.Deserialize(memoryStream);
 					for(int i = 0;i < levelHints.Length;++i)
 					{
 						levelHints[i].SetActive(i <= levelHintsVisibleEndIndex);
@@ -225,7 +225,7 @@ public class GamePlayManager : MonoBehaviour
 							text.text = (i + 1).ToString();
 						}
 					}
-					stateStack = (Stack<GameStageStateData>)formatter.Deserialize(memoryStreaem);
+					stateStack = (Stack<GameStageStateData>)formatter.Deserialize(memoryStream);
 				}
 			}
 		}

@@ -122,8 +122,8 @@ public class GamePlayUI : MenuGameBase
 				// Track the width of what we're looking at.
 				float widthScene = b.max.x - b.min.x;
 				// Tool strip width in world units, scaled by the UI root and the camera size.
-				float widthTimePick = this.bounds.size.x / this.uiCamera.orthographicSize * this.uiRoot.transform.localScale.x * cam.orthographicSize;
-				float widthBounds = widthScene + widthTimePick;
+				float widthToolStrip = this.bounds.size.x / this.uiCamera.orthographicSize * this.uiRoot.transform.localScale.x * cam.orthographicSize;
+				float widthBounds = widthScene + widthToolStrip;
 
 				// Determine if there's left-over space in the viewport.
 				float widthVisOrth = cam.orthographicSize * cam.aspect * 2f;
@@ -133,7 +133,7 @@ public class GamePlayUI : MenuGameBase
 				widthBounds += widthExtra;
 				// Camera center is placed so the left edge sits at the stage minimum minus the
 				// strip and padding.
-				camPos.x = ((widthBounds / 2f) + (b.min.x - widthTimePick - widthExtra));
+				camPos.x = ((widthBounds / 2f) + (b.min.x - widthToolStrip - widthExtra));
 				camPos.y = b.center.y;
 				xform.localPosition = camPos;
 
@@ -153,8 +153,8 @@ public class GamePlayUI : MenuGameBase
 
 				// Track the height of what we're looking at.
 				float heightScene = b.max.y - b.min.y;
-				float heightTimePick = this.bounds.size.y / this.uiCamera.orthographicSize * this.uiRoot.transform.localScale.y * cam.orthographicSize;
-				float heightBounds = heightScene + heightTimePick;
+				float heightToolStrip = this.bounds.size.y / this.uiCamera.orthographicSize * this.uiRoot.transform.localScale.y * cam.orthographicSize;
+				float heightBounds = heightScene + heightToolStrip;
 
 				// Determine if there's left-over space in the viewport.
 				float heightOrth = cam.orthographicSize * 2f;
@@ -239,8 +239,8 @@ public class GamePlayUI : MenuGameBase
 		bool fullyRevealed = (this.game.GetHintCountVisible() == this.game.levelHints.Length);
 		bool hasCredits = hintCredits > 0;
 		// Buying is offered only with credits left and hints still hidden.
-		bool shownMaybe = hasCredits && !fullyRevealed;
-		this.EnableButtons(this.buyHintButton, ref this.buyHintButtonArray, shownMaybe);
+		bool canBuyHint = hasCredits && !fullyRevealed;
+		this.EnableButtons(this.buyHintButton, ref this.buyHintButtonArray, canBuyHint);
 	}
 
 	private void RefreshMovesUI()

@@ -202,17 +202,17 @@ public class MetaManager : MonoBehaviour
 
         public int GetCompleteCount(MetaPlayer player)
         {
-            int cmp_count = 0;
+            int completeCount = 0;
             for (int i = 0; i < names.Length; i++)
             {
                 int complete = player.GetLevelCompletionStatus(names[i]);
                 if (MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR == complete
                     || MetaPlayer.LEVEL_COMPLETE_OVER_PAR == complete)
                 {
-                    cmp_count++;
+                    completeCount++;
                 }
             }
-            return cmp_count;
+            return completeCount;
         }
 
         public string[] GetNameArray()
@@ -233,11 +233,11 @@ public class MetaManager : MonoBehaviour
         private bool IsUnlockedAndUnbeaten(MetaPlayer player, int stageIndex)
         {
             int unlock = player.GetLevelUnlockStatus(names[stageIndex]);
-            int cmp = player.GetLevelCompletionStatus(names[stageIndex]);
+            int completion = player.GetLevelCompletionStatus(names[stageIndex]);
             // Counts a stage as unbeaten when its status is below LEVEL_COMPLETE_OVER_PAR, so this
             // depends on how those constants are ordered.
             return (MetaPlayer.LEVEL_UNLOCKED == unlock)
-                && (cmp < MetaPlayer.LEVEL_COMPLETE_OVER_PAR);
+                && (completion < MetaPlayer.LEVEL_COMPLETE_OVER_PAR);
         }
 
         private string[] displayNames;
@@ -496,8 +496,8 @@ public class MetaManager : MonoBehaviour
         for (int levelNum = 0; levelNum < totalLevels; levelNum++)
         {
             string stage = stageList.GetNameAtIndex(levelNum);
-            int completenessIndex = player.GetLevelCompletionStatus(stage);
-            if (completenessIndex == MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR || completenessIndex == MetaPlayer.LEVEL_COMPLETE_OVER_PAR)
+            int completionStatus = player.GetLevelCompletionStatus(stage);
+            if (completionStatus == MetaPlayer.LEVEL_COMPLETE_AT_UNDER_PAR || completionStatus == MetaPlayer.LEVEL_COMPLETE_OVER_PAR)
                 numberComplete++;
         }
         // An empty list divides zero by zero, which gives NaN and fails every ≥ 0.5 check.

@@ -281,7 +281,7 @@ public class MusicManager : MonoBehaviour
 	{
 		// True on the frame MusicEnabled flips, because systemPause still holds the previous
 		// frame's negation.
-		bool pausetoggled = ( systemPause == musicEnabled );
+		bool pauseToggled = ( systemPause == musicEnabled );
 		systemPause = !musicEnabled;
 		
 		if ( currentMusicState == MusicState.Playing ) {
@@ -356,7 +356,7 @@ public class MusicManager : MonoBehaviour
 			switch ( currentMusicState ) {
 			case MusicState.Playing:
 				// When the system pause already paused the source, only the state changes here.
-				if ( !systemPause && !pausetoggled ) {
+				if ( !systemPause && !pauseToggled ) {
 					musicAudioSources[currentAudioSource].Pause();
 					
 					if ( musicAudioSources[currentAudioSource].clip != null ) {
@@ -448,7 +448,7 @@ public class MusicManager : MonoBehaviour
 		}
 		
 		if ( currentMusicState == MusicState.Playing ) {
-			if ( pausetoggled ) {
+			if ( pauseToggled ) {
 				if ( systemPause ) {
 					musicAudioSources[currentAudioSource].Pause();
 					
@@ -466,7 +466,7 @@ public class MusicManager : MonoBehaviour
 				}
 			}
 		} else if ( currentMusicState == MusicState.Crossfading ) {
-			if ( pausetoggled ) {
+			if ( pauseToggled ) {
 				if ( systemPause ) {
 					for ( int musicAudioSourceIndex = 0; musicAudioSourceIndex < musicAudioSources.Length; ++musicAudioSourceIndex ) {
 						if ( musicAudioSources[musicAudioSourceIndex].clip != null ) {
@@ -492,7 +492,7 @@ public class MusicManager : MonoBehaviour
 			
 			if ( !systemPause ) {
 				#region crossfade music
-				bool fadeDone = false;
+				bool fading = false;
 				
 				for ( int musicAudioSourceIndex = 0; musicAudioSourceIndex < musicAudioSources.Length; ++musicAudioSourceIndex ) {
 					AudioSource activeMusicAudioSource = musicAudioSources[musicAudioSourceIndex];
@@ -507,9 +507,9 @@ public class MusicManager : MonoBehaviour
 						if ( musicAudioSourceVolume >= musicVolume ) {
 							musicAudioSourceVolume = musicVolume;
 						} else {
-							// fadeDone is set when a source has not yet reached its target; the
-							// name reads inverted, so the crossfade ends only when it stays false.
-							fadeDone = true;	
+							// fading is set while a source has not yet reached its target, so the
+							// crossfade ends only when it stays false.
+							fading = true;	
 						}
 						
 						activeMusicAudioSource.volume = musicAudioSourceVolume;
@@ -527,7 +527,7 @@ public class MusicManager : MonoBehaviour
 								
 								activeMusicAudioSource.Stop();
 							} else {
-								fadeDone = true;
+								fading = true;
 							}
 							
 							activeMusicAudioSource.volume = musicAudioSourceVolume;
@@ -535,13 +535,13 @@ public class MusicManager : MonoBehaviour
 					}
 				}
 				
-				if ( fadeDone == false ) {					
+				if ( fading == false ) {					
 					currentMusicState = MusicState.Playing;
 				}
 				#endregion
 			}
 		} else if ( currentMusicState == MusicState.FadingOut ) {
-			if ( pausetoggled ) {
+			if ( pauseToggled ) {
 				if ( systemPause ) {
 					currentMusicState = MusicState.Stopped;
 					
@@ -557,7 +557,7 @@ public class MusicManager : MonoBehaviour
 			
 			if ( !systemPause ) {
 				#region fade out
-				bool fadeDone = false;
+				bool fading = false;
 				
 				for ( int musicAudioSourceIndex = 0; musicAudioSourceIndex < musicAudioSources.Length; ++musicAudioSourceIndex ) {
 					AudioSource activeMusicAudioSource = musicAudioSources[musicAudioSourceIndex];
@@ -576,14 +576,14 @@ public class MusicManager : MonoBehaviour
 							
 							activeMusicAudioSource.Stop();
 						} else {
-							fadeDone = true;
+							fading = true;
 						}
 						
 						activeMusicAudioSource.volume = musicAudioSourceVolume;
 					}
 				}
 				
-				if ( fadeDone == false ) {					
+				if ( fading == false ) {					
 					currentMusicState = MusicState.Stopped;
 				}
 				#endregion
@@ -631,8 +631,8 @@ public class MusicManager : MonoBehaviour
 							requestPlayTrack = UnityEngine.Random.Range( 0, music.Length );
 						} else if ( music.Length > 1 ) {
 							// Picks from one fewer slot and skips over the current index so the
-							// same track never repeats: with 4 tracks and current 2, a roll of 2
-							// or 3 becomes 3 or 4... that is, rolls 0..2 map to 0,1,3.
+							// same track never repeats: with 4 tracks and current 2, rolls 0..2
+							// map to 0, 1, 3.
 							requestPlayTrack = UnityEngine.Random.Range( 0, music.Length - 1 );
 							
 							if ( requestPlayTrack >= currentTrack ) {

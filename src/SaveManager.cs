@@ -235,7 +235,7 @@ public class SaveManager
 
 	//Save data structures
 	private static Dictionary<string, SaveData> saveData = new Dictionary<string, SaveData>();
-	private static Dictionary<string, bool> lastUpdateFromWasFromCloud = new Dictionary<string, bool>();
+	private static Dictionary<string, bool> lastUpdateWasFromCloud = new Dictionary<string, bool>();
 	private static bool localLoaded = false;
 	private static bool cloudLoaded = false;
 
@@ -1604,7 +1604,7 @@ public class SaveManager
 						{
 							//Do not overwrite data addeds since the library was initialized
 							//and it exists in the cloud, prefer cloud's item overlay
-							if (!lastUpdateFromWasFromCloud.ContainsKey(kvp.Key) || !lastUpdateFromWasFromCloud[kvp.Key])
+							if (!lastUpdateWasFromCloud.ContainsKey(kvp.Key) || !lastUpdateWasFromCloud[kvp.Key])
 							{
 								SaveData sd = saveData[kvp.Key];
 								sd.data = kvp.Value.data;
@@ -1630,13 +1630,13 @@ public class SaveManager
 						{
 							saveData.Add(kvp.Key, new SaveData(kvp.Value, false));
 						}
-						if (!lastUpdateFromWasFromCloud.ContainsKey(kvp.Key))
+						if (!lastUpdateWasFromCloud.ContainsKey(kvp.Key))
 						{
-							lastUpdateFromWasFromCloud.Add(kvp.Key, true);
+							lastUpdateWasFromCloud.Add(kvp.Key, true);
 						}
 						else
 						{
-							lastUpdateFromWasFromCloud[kvp.Key] = true;
+							lastUpdateWasFromCloud[kvp.Key] = true;
 						}
 					}
 				}
